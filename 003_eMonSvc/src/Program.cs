@@ -44,8 +44,9 @@ namespace eMonSvc
             // console, so session change events are switched off here; the service path keeps
             // whatever this sets too.
             MyService.CanHandleSessionChangeEvent = false;
-            // When run interactively, offer a menu to trigger polls by hand.
-            if (Environment.UserInteractive)
+            // When run interactively, offer a menu to trigger polls by hand. Mono reports every
+            // process as not interactive, so there only mono-service runs it as the service.
+            if (Environment.UserInteractive || (Type.GetType("Mono.Runtime") != null && !Process.GetCurrentProcess().ProcessName.Equals("mono-service")))
             {
                 MyService.InitializeComponent();
                 ConsoleKeyInfo keyInfo;

@@ -7,6 +7,93 @@ namespace eMonLib.eWebService {
     using System.Web.Services;
     
     
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "2.0.50727.3074")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Web.Services.WebServiceBindingAttribute(Name="eWebServiceSoap", Namespace="http://emonwebservice.com/")]
+    public partial class eWebService : System.Web.Services.Protocols.SoapHttpClientProtocol {
+        
+        public eWebService() {
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://emonwebservice.com/Ping", RequestNamespace="http://emonwebservice.com/", ResponseNamespace="http://emonwebservice.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public PingPacketRtn Ping(PingPacket packet) {
+            object[] results = this.Invoke("Ping", new object[] {
+                        packet});
+            return ((PingPacketRtn)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://emonwebservice.com/SystemInfo", RequestNamespace="http://emonwebservice.com/", ResponseNamespace="http://emonwebservice.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public SystemPacketRtn SystemInfo(SystemPacket packet) {
+            object[] results = this.Invoke("SystemInfo", new object[] {
+                        packet});
+            return ((SystemPacketRtn)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://emonwebservice.com/DriveInfo", RequestNamespace="http://emonwebservice.com/", ResponseNamespace="http://emonwebservice.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public DrivePacketRtn DriveInfo(DrivePacket packet) {
+            object[] results = this.Invoke("DriveInfo", new object[] {
+                        packet});
+            return ((DrivePacketRtn)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://emonwebservice.com/SqlInfo_V2", RequestNamespace="http://emonwebservice.com/", ResponseNamespace="http://emonwebservice.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public SqlInfoPacketRtn SqlInfo_V2(SqlInfoPacket_V2 packet) {
+            object[] results = this.Invoke("SqlInfo_V2", new object[] {
+                        packet});
+            return ((SqlInfoPacketRtn)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://emonwebservice.com/SqlDb", RequestNamespace="http://emonwebservice.com/", ResponseNamespace="http://emonwebservice.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public SqlDbPacketRtn SqlDb(SqlDbPacket packet) {
+            object[] results = this.Invoke("SqlDb", new object[] {
+                        packet});
+            return ((SqlDbPacketRtn)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://emonwebservice.com/SqlJob", RequestNamespace="http://emonwebservice.com/", ResponseNamespace="http://emonwebservice.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public SqlJobPacketRtn SqlJob(SqlJobPacket packet) {
+            object[] results = this.Invoke("SqlJob", new object[] {
+                        packet});
+            return ((SqlJobPacketRtn)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://emonwebservice.com/BuexPoll", RequestNamespace="http://emonwebservice.com/", ResponseNamespace="http://emonwebservice.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public BuexPacketRtn BuexPoll(BuexPacket packet) {
+            object[] results = this.Invoke("BuexPoll", new object[] {
+                        packet});
+            return ((BuexPacketRtn)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://emonwebservice.com/Notify", RequestNamespace="http://emonwebservice.com/", ResponseNamespace="http://emonwebservice.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public NotifyPacketRtn Notify(NotifyPacket packet) {
+            object[] results = this.Invoke("Notify", new object[] {
+                        packet});
+            return ((NotifyPacketRtn)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://emonwebservice.com/EventLogsToPoll", RequestNamespace="http://emonwebservice.com/", ResponseNamespace="http://emonwebservice.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public EventLogsToPollPacketRtn EventLogsToPoll(EventLogsToPollPacket packet) {
+            object[] results = this.Invoke("EventLogsToPoll", new object[] {
+                        packet});
+            return ((EventLogsToPollPacketRtn)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://emonwebservice.com/Files", RequestNamespace="http://emonwebservice.com/", ResponseNamespace="http://emonwebservice.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public FilesPacketRtn Files(FilesPacket packet) {
+            object[] results = this.Invoke("Files", new object[] {
+                        packet});
+            return ((FilesPacketRtn)(results[0]));
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://emonwebservice.com/ClientUpdate", RequestNamespace="http://emonwebservice.com/", ResponseNamespace="http://emonwebservice.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public ClientUpdatePacketRtn ClientUpdate(ClientUpdatePacket packet) {
+            object[] results = this.Invoke("ClientUpdate", new object[] {
+                        packet});
+            return ((ClientUpdatePacketRtn)(results[0]));
+        }
+    }
+    
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "2.0.50727.3074")]
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]

@@ -954,4 +954,78 @@ namespace eMonLib.eWebService {
             }
         }
     }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "2.0.50727.3074")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://monitorservice.example/")]
+    public class PingPacket {
+        
+        private string accountIdField;
+        
+        private string customerIdField;
+        
+        private string locationIdField;
+        
+        private string machineNameField;
+        
+        private short pollField;
+        
+        private bool bNewValuesField;
+        
+        public string accountId {
+            get {
+                return this.accountIdField;
+            }
+            set {
+                this.accountIdField = value;
+            }
+        }
+        
+        public string customerId {
+            get {
+                return this.customerIdField;
+            }
+            set {
+                this.customerIdField = value;
+            }
+        }
+        
+        public string locationId {
+            get {
+                return this.locationIdField;
+            }
+            set {
+                this.locationIdField = value;
+            }
+        }
+        
+        public string machineName {
+            get {
+                return this.machineNameField;
+            }
+            set {
+                this.machineNameField = value;
+            }
+        }
+        
+        public short poll {
+            get {
+                return this.pollField;
+            }
+            set {
+                this.pollField = value;
+            }
+        }
+        
+        public bool bNewValues {
+            get {
+                return this.bNewValuesField;
+            }
+            set {
+                this.bNewValuesField = value;
+            }
+        }
+    }
 }
