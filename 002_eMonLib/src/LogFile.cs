@@ -113,7 +113,7 @@ namespace eMonLib
 		{
 			// Sets the working directory to the executable's folder so a relative logFile path in
 			// the registry resolves there and not where the process was launched.
-			Environment.CurrentDirectory = Path.GetDirectoryName(Application.ExecutablePath);
+			Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
 			if (Environment.UserInteractive)
 			{
 				Console.Write("pwd=" + Environment.CurrentDirectory + "\r\n");

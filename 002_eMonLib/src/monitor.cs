@@ -522,7 +522,7 @@ namespace eMonLib
                     {
                         key = Registry.LocalMachine.CreateSubKey(RegBase + id);
                         key.SetValue("poll", 60, Microsoft.Win32.RegistryValueKind.DWord);
-                        key.SetValue("changepoll", 5, Microsoft.Win32.RegistryValueKind.DWord);
+                        key.SetValue("changePoll", 5, Microsoft.Win32.RegistryValueKind.DWord);
                     }
                     catch (Exception e)
                     {
@@ -629,7 +629,9 @@ namespace eMonLib
             if (Url != null && Url.Length > 0 && webUrl.Equals(Url) == false)
             {
                 log.AppendText(8, id + "Poll: New webUrl value, old=" + webUrl + " new=" + Url);
-                key.SetValue("webUrl", Url, Microsoft.Win32.RegistryValueKind.ExpandString);
+                RegistryKey settings = Registry.LocalMachine.OpenSubKey(RegBase + "Settings", true);
+                settings.SetValue("webUrl", Url, Microsoft.Win32.RegistryValueKind.ExpandString);
+                settings.Close();
             }
 
             key.SetValue("newValues", 0, Microsoft.Win32.RegistryValueKind.DWord);

@@ -4,6 +4,7 @@
 // packet types (the wire contract), records each packet field by field in a text file, one line a
 // packet, and answers from the data file.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Reflection;
@@ -11,6 +12,7 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
+using eMonLib.eWebService;
 
 namespace eWebServiceStub
 {
@@ -111,7 +113,7 @@ namespace eWebServiceStub
             request.Load(input);
             XmlElement body = (XmlElement)request.GetElementsByTagName("Body", SoapNs)[0];
             XmlElement call = FirstElement(body);
-            MethodInfo method = typeof(eMonLib.eWebService.eWebService).GetMethod(call.LocalName);
+            MethodInfo method = typeof(eWebService).GetMethod(call.LocalName);
             if (method == null)
             {
                 throw new InvalidOperationException("Unknown call " + call.LocalName);
@@ -203,6 +205,21 @@ namespace eWebServiceStub
             SetField(answer, "newUrl", root.GetAttribute("newUrl"));
             SetField(answer, "bCheckUpdates", root.GetAttribute("checkUpdates"));
             SetField(answer, "bForceUpdates", root.GetAttribute("forceUpdates"));
+            if (call == "EventLogsToPoll")
+            {
+                // Each <eventlog> element is one entry of the list; its attributes are the fields.
+                List<EventLogsToMonitor> list = new List<EventLogsToMonitor>();
+                foreach (XmlElement element in root.GetElementsByTagName("eventlog"))
+                {
+                    EventLogsToMonitor entry = new EventLogsToMonitor();
+                    foreach (XmlAttribute attribute in element.Attributes)
+                    {
+                        SetField(entry, attribute.Name, attribute.Value);
+                    }
+                    list.Add(entry);
+                }
+                ((EventLogsToPollPacketRtn)answer).myList = list.ToArray();
+            }
             return answer;
         }
 

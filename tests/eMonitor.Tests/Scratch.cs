@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Xml;
 using Microsoft.Win32;
 using Xunit;
 
@@ -29,10 +30,7 @@ namespace eMonitor.Tests
             File.Copy(Path.Combine(here, "webservice.xml"), DataFile);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Dir, "reg"));
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Dir, "events"));
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            Port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            Port = FreePort();
             new eWebServiceStub.WebServiceStub(Port, DataFile, RecordFile).Start();
         }
 
@@ -77,6 +75,26 @@ namespace eMonitor.Tests
                 settings.SetValue("loop", 0, RegistryValueKind.DWord);
             }
             return new eMonLib.monitor("emonsrvc.log", "");
+        }
+
+        /// <summary>
+        /// Sets an attribute of the stand-in's data file (read again on every call).
+        /// </summary>
+        public static void SetData(String attribute, String value)
+        {
+            XmlDocument data = new XmlDocument();
+            data.Load(DataFile);
+            data.DocumentElement.SetAttribute(attribute, value);
+            data.Save(DataFile);
+        }
+
+        public static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
         }
 
         /// <summary>
