@@ -3361,7 +3361,7 @@ namespace eMonLib
                                         // are notifying on ...
                                         
                                         String as1 = Convert.ToString(onLogEvent1["SourceName"]);
-                                        if (as1.Equals(eventSource) == false)
+                                        if (as1.ToLower().Equals(eventSource.ToLower()) == false)
                                         {
                                             continue;
                                         }
