@@ -21,7 +21,9 @@ namespace eMonitor.Tests
         public static readonly String Dir = Path.Combine(Path.GetTempPath(), "emonitor-tests-" + Guid.NewGuid().ToString("N"));
         public static readonly String DataFile = Path.Combine(Dir, "webservice.xml");
         public static readonly String RecordFile = Path.Combine(Dir, "record.txt");
+        public static readonly String SqlDataFile = Path.Combine(Dir, "sqlserver.xml");
         public static readonly int Port;
+        public static readonly int SqlPort;
 
         static Scratch()
         {
@@ -32,6 +34,9 @@ namespace eMonitor.Tests
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Dir, "events"));
             Port = FreePort();
             new eWebServiceStub.WebServiceStub(Port, DataFile, RecordFile).Start();
+            File.Copy(Path.Combine(here, "sqlserver.xml"), SqlDataFile);
+            SqlPort = FreePort();
+            new SqlServerStub.SqlServerStub(SqlPort, SqlDataFile).Start();
         }
 
         private static void CopyTree(String from, String to)
@@ -61,7 +66,8 @@ namespace eMonitor.Tests
         }
 
         /// <summary>
-        /// Puts back the sample's account and points webUrl at the stand-in, then makes the
+        /// Puts back the sample's account and SQL login, points webUrl and the SQL connections at
+        /// the stand-ins, then makes the
         /// monitor as eMonSvc's Program makes it.
         /// </summary>
         public static eMonLib.monitor Monitor()
@@ -73,6 +79,14 @@ namespace eMonitor.Tests
                 settings.SetValue("locationId", "L100");
                 settings.SetValue("webUrl", Url);
                 settings.SetValue("loop", 0, RegistryValueKind.DWord);
+            }
+            foreach (String sql in new String[] { @"SQL\mssqlserver", "BUEX" })
+            {
+                using (RegistryKey key = Key(sql))
+                {
+                    key.SetValue("connectionString", "127.0.0.1," + SqlPort);
+                    key.SetValue("password", "emon-secret");
+                }
             }
             return new eMonLib.monitor("emonsrvc.log", "");
         }
