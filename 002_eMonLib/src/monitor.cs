@@ -237,7 +237,7 @@ namespace eMonLib
 
                 // if the caller is the service, then only notify
                 if (    p.ProcessName.Equals("eMonSvc")
-                    ||  p.ProcessName.Equals("eMonSvc.vshost"))
+                    ||  p.ProcessName.Equals("eMonSvc.vshost") || p.ProcessName.Equals("mono-service"))
                 {
                     notifyMessage("eMonitor Watchdog Restart - " + DateTime.Now, "S040", 1, 2);
                 }
@@ -1102,7 +1102,7 @@ namespace eMonLib
                         }
                         Process p = Process.GetCurrentProcess();
                         if ( p.ProcessName.Equals("eMonSvc") ||
-                             p.ProcessName.Equals("eMonSvc.vshost"))
+                             p.ProcessName.Equals("eMonSvc.vshost") || p.ProcessName.Equals("mono-service"))
                         {
                             if (bNewFilesForUpdate == false)
                             {

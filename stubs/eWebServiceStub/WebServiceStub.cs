@@ -2,12 +2,14 @@
 // (document/literal) server on loopback. It is not the real service. It keeps its accounts and the
 // settings it hands back in an XML data file (webservice.xml), reads the packets with eMonLib's own
 // packet types (the wire contract), records each packet field by field in a text file, one line a
-// packet, and answers from the data file.
+// packet, and answers from the data file; ClientUpdate hands out the files of an updates folder.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -25,9 +27,16 @@ namespace eWebServiceStub
         private String dataFile;
         private String recordFile;
 
+        /// <summary>
+        /// The folder of the update files that ClientUpdate hands out: "updates" beside the data file
+        /// unless --updates names another.
+        /// </summary>
+        public String UpdatesFolder;
+
         public WebServiceStub(int port, String dataFile, String recordFile)
         {
             this.dataFile = Path.GetFullPath(dataFile);
+            UpdatesFolder = Path.Combine(Path.GetDirectoryName(this.dataFile), "updates");
             this.recordFile = Path.GetFullPath(recordFile);
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
@@ -37,6 +46,7 @@ namespace eWebServiceStub
             int port = 8731;
             String data = "webservice.xml";
             String record = "webservice-record.txt";
+            String updates = null;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -50,11 +60,18 @@ namespace eWebServiceStub
                     case "--record":
                         record = args[i + 1];
                         break;
+                    case "--updates":
+                        updates = args[i + 1];
+                        break;
                 }
             }
             WebServiceStub stub = new WebServiceStub(port, data, record);
+            if (updates != null)
+            {
+                stub.UpdatesFolder = Path.GetFullPath(updates);
+            }
             stub.Start();
-            Console.WriteLine("eWebServiceStub listening on 127.0.0.1:" + port + " data=" + stub.dataFile + " record=" + stub.recordFile);
+            Console.WriteLine("eWebServiceStub listening on 127.0.0.1:" + port + " data=" + stub.dataFile + " record=" + stub.recordFile + " updates=" + stub.UpdatesFolder);
             Thread.Sleep(Timeout.Infinite);
         }
 
@@ -220,7 +237,38 @@ namespace eWebServiceStub
                 }
                 ((EventLogsToPollPacketRtn)answer).myList = list.ToArray();
             }
+            if (call == "ClientUpdate")
+            {
+                Update((ClientUpdatePacket)packet, (ClientUpdatePacketRtn)answer);
+            }
             return answer;
+        }
+
+        /// <summary>
+        /// Offers the file of the updates folder named in the request: "FileNotFound" without one,
+        /// "NoUpdate" when the client's version is not older than the file's (a major version of -1
+        /// asks for the file whatever its version), else the bytes and their MD5 in upper-case hex.
+        /// A file [name].md5 beside it holds the checksum published with it, which is sent instead.
+        /// </summary>
+        private void Update(ClientUpdatePacket request, ClientUpdatePacketRtn update)
+        {
+            String file = Path.Combine(UpdatesFolder, Path.GetFileName(request.file ?? ""));
+            if (!File.Exists(file))
+            {
+                update.status = "FileNotFound";
+                return;
+            }
+            FileVersionInfo version = FileVersionInfo.GetVersionInfo(file);
+            if (request.iVersionMajor != -1
+                && (request.iVersionMajor > version.FileMajorPart || (request.iVersionMajor == version.FileMajorPart && request.iVersionMinor >= version.FileMinorPart)))
+            {
+                update.checksum = "NoUpdate";
+                return;
+            }
+            update.bytestream = File.ReadAllBytes(file);
+            update.checksum = File.Exists(file + ".md5")
+                ? File.ReadAllText(file + ".md5").Trim()
+                : BitConverter.ToString(MD5.Create().ComputeHash(update.bytestream)).Replace("-", String.Empty);
         }
 
         /// <summary>
