@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using System.IO;
@@ -87,6 +88,7 @@ namespace clientUpdate
                                                           "eMonSvc.exe",
                                                           "eMonSvcConfig.exe"
                                                         };
+        private static List<string> savedFiles = new List<string>();
 
         static void Main(string[] args)
         {
@@ -148,7 +150,7 @@ namespace clientUpdate
             // Only the library and the service executable force a stop; eMonSvcConfig.exe alone is
             // swapped while the service keeps running.
             if(restartNeeded) StopService("eMonitor", 50000);
-            // If any move fails, every file that has a save copy is restored, including files
+            // If any move fails, every file this update saved is restored, including files
             // already replaced earlier in this loop.
             if (!copyNewFiles())
                 restoreSavedFiles();
@@ -201,7 +203,10 @@ namespace clientUpdate
                 // With no current file there is nothing to back up, but the update still counts as
                 // pending.
                 if (File.Exists(file))
+                {
                     File.Copy(file, "save." + file, true);
+                    savedFiles.Add(file);
+                }
                 return 1;
             }
             catch (Exception e)
@@ -241,9 +246,9 @@ namespace clientUpdate
             log.AppendText(2, "Aborting Install, restoring saved files");
             foreach (string file in fileList)
             {
-                // Only files that have a save copy are restored; a file that was new in this
-                // update stays in place.
-                if (File.Exists("save." + file))
+                // Only files saved by this update are restored; a file that was new in this
+                // update, or that it did not touch, stays in place.
+                if (savedFiles.Contains(file))
                 {
                     try
                     {

@@ -264,15 +264,15 @@ namespace eMonLib
             if (bFileLogging && !string.IsNullOrEmpty(eventSrc) && i <= iLogLevel)
             {
                 EventLogEntryType myEvent = EventLogEntryType.Information;
-                // The entry type and event ID come from the current logging level, not the message
-                // level: levels 1 to 3 give Error, 4 to 6 Warning, and 7 to 9 Information.
-                if (iLogLevel <= 3) { myEvent = EventLogEntryType.Error; }
-                else if (iLogLevel <= 6) { myEvent = EventLogEntryType.Warning; }
+                // The entry type and event ID come from the message level: levels 1 to 3 give
+                // Error, 4 to 6 Warning, and 7 to 9 Information.
+                if (i <= 3) { myEvent = EventLogEntryType.Error; }
+                else if (i <= 6) { myEvent = EventLogEntryType.Warning; }
                 try
                 {
                     EventLog.WriteEntry(eventSrc, s,
                         myEvent,
-                        iLogLevel);
+                        i);
                 }
                 catch { }
             }
@@ -306,8 +306,7 @@ namespace eMonLib
                 fileSave = fileSave + fileName + "-1" + extension;
                 try { File.Delete(fileSave); }
                 catch { }
-                // If the copy fails, the outer catch returns with log already closed, so later
-                // writes go to a closed writer.
+                // If the copy fails, the old log is opened again below.
                 File.Copy(sFilename, fileSave);
                 try
                 {
@@ -323,6 +322,13 @@ namespace eMonLib
                 catch { }
             }
             catch { }
+            // A rollover that failed goes on writing to the old log.
+            if (log.BaseStream == null)
+            {
+                fsLog = new FileStream(sFilename, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                log = new StreamWriter(fsLog, Encoding.UTF8);
+                log.AutoFlush = true;
+            }
         }
 	}
 }

@@ -298,6 +298,7 @@ namespace eMonLib
                 {
                     log.AppendText(1, "ERROR: Missing accountId in registry - " + regKeyName);
                 }
+                rk.Close();
                 return false;
             }
 
@@ -308,6 +309,7 @@ namespace eMonLib
                 {
                     log.AppendText(1, "ERROR: Missing customerId in registry - " + regKeyName);
                 }
+                rk.Close();
                 return false;
             }
 
@@ -318,6 +320,7 @@ namespace eMonLib
                 {
                     log.AppendText(1, "ERROR: Missing locationId in registry - " + regKeyName);
                 }
+                rk.Close();
                 return false;
             }
 
@@ -328,6 +331,7 @@ namespace eMonLib
                 {
                     log.AppendText(1, "ERROR: Missing webUrl in registry - " + regKeyName);
                 }
+                rk.Close();
                 return false;
             }
 
@@ -1720,7 +1724,7 @@ namespace eMonLib
                     packet.poll = iPoll;
                     packet.changePoll = iChangePoll;
                     packet.bNewValues = bNewValues;
-                    packet.connectionString = sConnString;
+                    packet.connectionString = hidePassword(sConnString, passwd);
 
                     try
                     {
@@ -1819,7 +1823,7 @@ namespace eMonLib
 
                     if (poll == 2 && comparePackets(packet, packetSqlInfoSaveList[iInstances]))
                     {
-                        return 1;
+                        continue;
                     }
                     SqlInfoPacketRtn packetReturn;
 
@@ -2069,7 +2073,7 @@ namespace eMonLib
 
                             if (poll == 2 && comparePackets(packet, packetSqlDBSaveList[iInstances]))
                             {
-                                return 1;
+                                continue;
                             }
                             SqlDbPacketRtn packetReturn;
 
@@ -2356,6 +2360,7 @@ namespace eMonLib
                                         }
                                 }
                             }
+                            mySqlConnection.Close();
                             log.AppendText(9, "SQLJobPoll Test 15 b4 logpacket");
                             if (log.logLevel > 8)
                             {
@@ -2365,7 +2370,7 @@ namespace eMonLib
                             log.AppendText(9, "SQLJobPoll Test 16 b4 comparePackets");
                             if (poll == 2 && comparePackets(packet, packetSqlJobSaveList[iInstances]))
                             {
-                                return 1;
+                                continue;
                             }
                             SqlJobPacketRtn packetReturn;
 
@@ -2538,6 +2543,7 @@ namespace eMonLib
 
                     if (poll <= 0)
                     {
+                        rk1.Close();
                         continue;
                     }
 
@@ -2572,6 +2578,7 @@ namespace eMonLib
                     packet.iAlertSkipped = Convert.ToInt32(rk1.GetValue("skippedFiles", 0));
                     packet.iAlertInUse = Convert.ToInt32(rk1.GetValue("inUseFiles", 0));
                     packet.iAlertCorrupt = Convert.ToInt32(rk1.GetValue("corruptFiles", 0));
+                    rk1.Close();
                     try
                     {
                         mySqlConnection.Open();
@@ -2642,6 +2649,7 @@ namespace eMonLib
                             log.AppendText(4, "BuexPoll: ERROR reading data from backup job - we are not sending any data.");
                             pollUpdateStatus(id, "ERROR reading data from backup job - we are not sending any data.");
                             myReader.Close();
+                            mySqlConnection.Close();
                             continue;
                         }
 
@@ -2705,7 +2713,7 @@ namespace eMonLib
 
                     if (poll == 2 && comparePackets(packet, packetBuexJobSaveList[iInstances]))
                     {
-                        return 1;
+                        continue;
                     }
 
                     
@@ -2969,17 +2977,20 @@ namespace eMonLib
                         skey = (String)rk1.GetValue("key", "");
                         if (skey.Length == 0)
                         {
+                            rk1.Close();
                             continue;
                         }
                         smessage = (String)rk1.GetValue("message", "");
                         if (smessage.Length == 0)
                         {
+                            rk1.Close();
                             continue;
                         }
 
                         iAlert = Convert.ToInt16(rk1.GetValue("alert", -1));
                         if (iAlert == -1)
                         {
+                            rk1.Close();
                             continue;
                         }
 
@@ -3003,6 +3014,7 @@ namespace eMonLib
                             log.AppendText(4, "checkMessageQueue: ERROR sending data - " + ex.Message);
                             pollUpdateStatus("checkMessageQueue", "ERROR sending data - " + ex.Message);
                             rk1.Close();
+                            rk.Close();
                             return 2;
                         }
 
@@ -3011,6 +3023,7 @@ namespace eMonLib
                             log.AppendText(4, "checkMessageQueue: ERROR sending data - Status= " + packetReturn.status);
                             pollUpdateStatus("checkMessageQueue", "ERROR sending data - Status= " + packetReturn.status);
                             rk1.Close();
+                            rk.Close();
                             return 2;
                         }
 
@@ -3283,7 +3296,7 @@ namespace eMonLib
                         foreach (String sEventId in rk2.GetSubKeyNames())
                         {
                             iRuns++;
-                            if ((iLoop % 100) == 0)
+                            if ((iRuns % 100) == 0)
                             {
                                 iWatchdogLoop++;        // we are still alive
                             }
@@ -3810,6 +3823,10 @@ namespace eMonLib
                         }
                     }
                     rk1.Close();
+                    if (regTrackTime != null)
+                    {
+                        regTrackTime.Close();
+                    }
 
                     if (iMatches >= cErrorNumber)
                     {
@@ -3839,7 +3856,7 @@ namespace eMonLib
 
                     if (poll == 2 && comparePackets(packet, packetFilesSaveList[iInstances]))
                     {
-                        return 1;
+                        continue;
                     }
                     FilesPacketRtn packetReturn;
 

@@ -15,6 +15,39 @@ namespace eMonitor.Tests
             return mon;
         }
 
+        /// <summary>
+        /// Two change polls on one new monitor (its loop is 0, so keys with poll 0 and changePoll 1
+        /// are due for a change poll, and the stand-in hands back the same), with change made
+        /// between them. Returns how many packets of call were sent for the changing item.
+        /// </summary>
+        private static int ChangePollTwice(Func<eMonLib.monitor, int> poll, Action change, String call, String field, String changing, params String[] keys)
+        {
+            foreach (String key in keys)
+            {
+                using (RegistryKey due = Scratch.Key(key))
+                {
+                    due.SetValue("poll", 0, RegistryValueKind.DWord);
+                    due.SetValue("changePoll", 1, RegistryValueKind.DWord);
+                }
+            }
+            Scratch.SetData("poll", "0");
+            Scratch.SetData("changePoll", "1");
+            try
+            {
+                eMonLib.monitor mon = Monitor();
+                int before = Scratch.Records(call).Count(r => r[field] == changing);
+                poll(mon);
+                change();
+                poll(mon);
+                return Scratch.Records(call).Count(r => r[field] == changing) - before;
+            }
+            finally
+            {
+                Scratch.SetData("poll", "45");
+                Scratch.SetData("changePoll", "5");
+            }
+        }
+
         [Fact]
         public void SqlInfoPollSendsServerPropertiesAndDatabases()
         {
@@ -26,6 +59,7 @@ namespace eMonitor.Tests
             Assert.Equal("True", sent["fullTextInstalled"]);
             Assert.Equal("0", sent["numberOfLicenses"]);
             Assert.Equal("SQLSTUB", sent["serverName"]);
+            Assert.DoesNotContain("emon-secret", sent["connectionString"]);
             Assert.Equal("1\\tmaster\\t150\\tSIMPLE\\t6.25\\t2.00\\n5\\tSalesDB\\t150\\tFULL\\t1024.50\\t256.00\\n", sent["dbinfo"]);
         }
 
@@ -38,6 +72,26 @@ namespace eMonitor.Tests
             mon.SqlInfoPoll(true);
 
             Assert.Equal("Invalid Login", Scratch.Records("SqlInfo_V2").Last()["status"]);
+        }
+
+        [Fact]
+        public void ChangePollGoesOnPastAnUnchangedInstance()
+        {
+            using (RegistryKey express = Scratch.Key(@"SQL\sqlexpress"))
+            {
+                express.SetValue("connectionString", "127.0.0.1," + Scratch.SqlPort);
+                express.SetValue("login", "emon");
+                express.SetValue("password", "emon-secret");
+            }
+            try
+            {
+                Assert.Equal(2, ChangePollTwice(mon => mon.SqlInfoPoll(false), () => Scratch.Key(@"SQL\sqlexpress").SetValue("password", "wrong"),
+                    "SqlInfo_V2", "id1", "sqlexpress", @"SQL\mssqlserver\Info", @"SQL\sqlexpress\Info"));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(@"Software\eMonitor\SQL\sqlexpress");
+            }
         }
 
         [Fact]
@@ -98,6 +152,21 @@ namespace eMonitor.Tests
         }
 
         [Fact]
+        public void ChangePollGoesOnPastAnUnchangedDatabase()
+        {
+            try
+            {
+                Assert.Equal(2, ChangePollTwice(mon => mon.SqlDbPoll(false), () => Scratch.Key(@"SQL\mssqlserver\DB\salesdb\backup").SetValue("maxTime", 60, RegistryValueKind.DWord),
+                    "SqlDb", "dbName", "salesdb", @"SQL\mssqlserver\DB\master", @"SQL\mssqlserver\DB\salesdb"));
+            }
+            finally
+            {
+                Scratch.Key(@"SQL\mssqlserver\DB\salesdb\backup").SetValue("maxTime", 1440, RegistryValueKind.DWord);
+                Registry.LocalMachine.DeleteSubKeyTree(@"Software\eMonitor\SQL\mssqlserver\DB\master");
+            }
+        }
+
+        [Fact]
         public void SqlJobPollSendsTheJobAndItsLastSuccessfulRun()
         {
             Assert.Equal(0, Monitor().SqlJobPoll(true));
@@ -109,6 +178,34 @@ namespace eMonitor.Tests
             Assert.Equal("00:16:15", sent["runDuration"]);
             Assert.Equal("2026-12-14T22:10:00", sent["dtNextRun"]);
             Assert.Equal("4", sent["iVersionNumber"]);
+        }
+
+        /// <summary>
+        /// With a pool of one connection, the second poll waits for the first poll's connection.
+        /// </summary>
+        [Fact]
+        public void SqlJobPollGivesItsConnectionBack()
+        {
+            eMonLib.monitor mon = Monitor();
+            Scratch.Key(@"SQL\mssqlserver").SetValue("connectionString", "127.0.0.1," + Scratch.SqlPort + ";Max Pool Size=1");
+
+            Assert.Equal(0, mon.SqlJobPoll(true));
+            Assert.Equal(0, mon.SqlJobPoll(true));
+        }
+
+        [Fact]
+        public void ChangePollGoesOnPastAnUnchangedJob()
+        {
+            try
+            {
+                Assert.Equal(2, ChangePollTwice(mon => mon.SqlJobPoll(false), () => Scratch.Key(@"SQL\mssqlserver\Jobs\nightly backup\job").SetValue("maxTime", 60, RegistryValueKind.DWord),
+                    "SqlJob", "jobName", "nightly backup", @"SQL\mssqlserver\Jobs\daily check", @"SQL\mssqlserver\Jobs\nightly backup"));
+            }
+            finally
+            {
+                Scratch.Key(@"SQL\mssqlserver\Jobs\nightly backup\job").SetValue("maxTime", 1440, RegistryValueKind.DWord);
+                Registry.LocalMachine.DeleteSubKeyTree(@"Software\eMonitor\SQL\mssqlserver\Jobs\daily check");
+            }
         }
 
         [Fact]
@@ -125,6 +222,27 @@ namespace eMonitor.Tests
             Assert.Equal("12", sent["iInUseFiles"]);
             Assert.Equal("13", sent["dVersion"]);
             Assert.Equal("10", sent["iAlertSkipped"]);
+        }
+
+        [Fact]
+        public void ChangePollGoesOnPastAnUnchangedBackupJob()
+        {
+            XmlDocument data = new XmlDocument();
+            data.Load(Scratch.SqlDataFile);
+            XmlElement weekly = (XmlElement)data.DocumentElement.SelectSingleNode("buexjob").CloneNode(true);
+            weekly.SetAttribute("name", "Weekly Full");
+            data.DocumentElement.AppendChild(weekly);
+            data.Save(Scratch.SqlDataFile);
+            Scratch.Key(@"BUEX\JOBS\weekly full\settings").Close();
+            try
+            {
+                Assert.Equal(2, ChangePollTwice(mon => mon.BuexPoll(false), () => Scratch.Key(@"BUEX\JOBS\weekly full\settings").SetValue("skippedFiles", 20, RegistryValueKind.DWord),
+                    "BuexPoll", "id1", "weekly full", @"BUEX\JOBS\daily full", @"BUEX\JOBS\weekly full"));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(@"Software\eMonitor\BUEX\JOBS\weekly full");
+            }
         }
     }
 }

@@ -88,6 +88,8 @@ namespace eMonitor.Tests
             }
             File.WriteAllText(Path.Combine(folder, "eMonLib.dll"), "old");
             File.WriteAllText(Path.Combine(folder, "new.eMonLib.dll"), "new");
+            File.WriteAllText(Path.Combine(folder, "eMonSvc.exe"), "current");
+            File.WriteAllText(Path.Combine(folder, "save.eMonSvc.exe"), "from an earlier update");
             using (RegistryKey service = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Services\eMonitor"))
             {
                 service.SetValue("ImagePath", Path.Combine(folder, "missing", "eMonSvc.exe"));
@@ -100,6 +102,7 @@ namespace eMonitor.Tests
             Assert.Contains("eMonLib.dll new file copied over.", log);
             Assert.Contains("eMonLib.dll Restored", log);
             Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "eMonLib.dll")));
+            Assert.Equal("current", File.ReadAllText(Path.Combine(folder, "eMonSvc.exe")));
             Assert.False(File.Exists(Path.Combine(folder, "new.eMonLib.dll")));
         }
     }
