@@ -780,6 +780,7 @@ namespace eMonLib
 
             if (Convert.ToBoolean(rk.GetValue("disabled", 1)))
             {
+                rk.Close();
                 return -1;
             }
             int maxtime = adjustMaxTime(key, Convert.ToInt32(rk.GetValue("maxTime", 0)), dtLastRun);
@@ -810,6 +811,7 @@ namespace eMonLib
 
             if (Convert.ToBoolean(rk.GetValue("disabled", 1)))
             {
+                rk.Close();
                 return true;
             }
 
