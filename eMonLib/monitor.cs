@@ -540,7 +540,7 @@ namespace eMonLib
                 }
             }
 
-            Boolean modified = Convert.ToBoolean(key.GetValue("disabled", 0));
+            Boolean disabled = Convert.ToBoolean(key.GetValue("disabled", 0));
             Boolean forcePoll = Convert.ToBoolean(key.GetValue("forcePoll", 0));
             iPoll = Convert.ToInt16(key.GetValue("poll", 0));
             iChangePoll = Convert.ToInt16(key.GetValue("changePoll", 0));
@@ -549,7 +549,7 @@ namespace eMonLib
 
             key.Close();
 
-            if (modified)
+            if (disabled)
             {
                 return -1;
             }
@@ -1514,9 +1514,9 @@ namespace eMonLib
 
                     if (packet.size > 0)
                     {
-                        decimal Dpercent = Convert.ToDecimal(mo["FreeSpace"]);
-                        decimal Dpercent2 = Convert.ToDecimal(mo["Size"]);
-                        packet.percentFull = (int)Math.Round(100 * ((Dpercent2 - Dpercent) / Dpercent2), 0);
+                        decimal freeSpace = Convert.ToDecimal(mo["FreeSpace"]);
+                        decimal size = Convert.ToDecimal(mo["Size"]);
+                        packet.percentFull = (int)Math.Round(100 * ((size - freeSpace) / size), 0);
                     }
                     else
                     {
@@ -1555,11 +1555,10 @@ namespace eMonLib
                         {
                             DrivePacket saveServer = (DrivePacket)packetDriveSaveList[iDrive];
 
-                            DrivePercent tt = (DrivePercent)drivePercentFullSaveList[iDrive];
                             Boolean changePercent = false;
-                            if (Math.Abs(tt.i5 - packet.percentFull) >= iChangePercent)
+                            if (Math.Abs(t.i5 - packet.percentFull) >= iChangePercent)
                             {
-                                tt.i1 = tt.i2 = tt.i3 = tt.i4 = tt.i5 = packet.percentFull;
+                                t.i1 = t.i2 = t.i3 = t.i4 = t.i5 = packet.percentFull;
                                 changePercent = true;
                             }
 
@@ -3268,9 +3267,7 @@ namespace eMonLib
 
                     if (String.IsNullOrEmpty(lastTimeGenerated))
                     {
-                        DateTime n = DateTime.Now;
-                        DateTime x = n.AddMonths(-4);
-                        lastTimeGenerated = x.ToString("yyyyMMdd");
+                        lastTimeGenerated = DateTime.Now.AddMonths(-4).ToString("yyyyMMdd");
                         lastSkipOne = 0;
                     }
 
@@ -3375,8 +3372,8 @@ namespace eMonLib
                                         // lets see if this entry is of the same format and event source name we
                                         // are notifying on ...
                                         
-                                        String as1 = Convert.ToString(onLogEvent1["SourceName"]);
-                                        if (as1.ToLower().Equals(eventSource.ToLower()) == false)
+                                        String sourceName = Convert.ToString(onLogEvent1["SourceName"]);
+                                        if (sourceName.ToLower().Equals(eventSource.ToLower()) == false)
                                         {
                                             continue;
                                         }
@@ -3497,12 +3494,12 @@ namespace eMonLib
 
                 using (ManagementObjectSearcher search = new ManagementObjectSearcher(query))
                 {
-                    foreach (ManagementObject cpu in search.Get())
+                    foreach (ManagementObject logEvent in search.Get())
                     {
                         Console.Write("Rec: {0} - Date : {1} ",
-                          cpu["RecordNumber"], cpu["TimeGenerated"]);
+                          logEvent["RecordNumber"], logEvent["TimeGenerated"]);
                         Console.WriteLine("Eventcode: {0} - Description : {1} ",
-                          cpu["EventCode"], cpu["Message"]);
+                          logEvent["EventCode"], logEvent["Message"]);
                     }
                 }
                  return 0;
